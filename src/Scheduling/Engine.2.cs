@@ -1,0 +1,59 @@
+using System;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Operators = Microsoft.FSharp.Core.Operators;
+using Calendars = Drarotro.Scheduling.Calendars;
+using TimeSpan = System.TimeSpan;
+
+namespace Drarotro.Scheduling;
+
+public static partial class Engine {
+    /// <summary>
+    /// Returns (start, finish) in real time for an activity with remDuration of working time left.
+    /// Both values are never earlier than the logical finish after it is shifted by
+    /// ShiftToNextStartOrFinish.
+    /// </summary>
+    internal static (int, int) dg(int dataDate, ActivityInputs activity, int logicalStart, int logicalFinish,
+        Calendars.ProcessedCalendar calendar, int remDuration, bool hasBackwardImpulse, Unit unitVar) {
+        int partialLogicalFinish = calendar.ToWorkingTime(logicalFinish);
+        int removedLogicalFinish = partialLogicalFinish - remDuration;
+        int logicalFinishBefore;
+        // If the working-time finish is below remDuration, the back-computed start would be
+        // negative, so int.MinValue makes any start candidate win the comparison below.
+        if (removedLogicalFinish < 0)
+            logicalFinishBefore = int.MinValue;
+        else if (hasBackwardImpulse)
+            logicalFinishBefore = calendar.ToRealTimeFinish(removedLogicalFinish);
+        else if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 32) != 0)
+            logicalFinishBefore = calendar.ToRealTimeFinish(removedLogicalFinish);
+        else
+            logicalFinishBefore = calendar.ToRealTimeStart(removedLogicalFinish);
+        partialLogicalFinish = calendar.ShiftToNextStartOrFinish(logicalFinish);
+        int removedLogicalStart = logicalStart >= dataDate ? logicalStart : dataDate;
+        // Only when the start bound lies after the back-computed start does the activity run
+        // forward from that bound. Example: start working time 100 and remDuration 40 give a
+        // finish at 140 mapped to real time.
+        if (removedLogicalStart > logicalFinishBefore) {
+            int partialLogicalStart = calendar.ToWorkingTime(removedLogicalStart);
+            int logicalStartBefore;
+            if (hasBackwardImpulse)
+                logicalStartBefore = calendar.ToRealTimeFinish(partialLogicalStart);
+            else if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 32) != 0)
+                logicalStartBefore = calendar.ShiftToNextStartOrFinish(removedLogicalStart);
+            else
+                logicalStartBefore = calendar.ToRealTimeStart(partialLogicalStart);
+            int logicalStartAfter = calendar.ToRealTimeFinish(partialLogicalStart + remDuration);
+            int x = Operators.Max(logicalStartAfter, logicalStartBefore);
+            return (logicalStartBefore, Operators.Max(x, partialLogicalFinish));
+        }
+        else {
+            // Otherwise the start bound does not push later, so the start is the logical finish
+            // moved back by remDuration.
+            int logicalStartBefore = logicalFinishBefore;
+            return (
+                logicalStartBefore,
+                Operators.Max(logicalFinishBefore, partialLogicalFinish)
+            );
+        }
+    }
+}
