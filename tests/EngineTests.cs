@@ -57,7 +57,7 @@ namespace Drarotro.Scheduling.Tests
             (starts[0], finishes[0]) = (480, 720);
             (starts[1], finishes[1]) = (1920, 2100);
             (starts[2], finishes[2]) = (1920, 2160);
-            output.actLogicalEarlyStarts.rawArrayUnsafe[1] = 1920;
+            output.actLogicalEarlyStarts.rawArrayUnsafe[1] = 840;
             return (schedule, output, schedule.activities.rawArrayUnsafe[3]);
         }
 
@@ -82,13 +82,14 @@ namespace Drarotro.Scheduling.Tests
 
             var bounds = Engine.computeLogicalDatesSDARetainedLogic(Engine.Impulse.Minimal, Statuses, schedule, activity, output);
 
-            // SS: the logical start 08:00 plus the remaining lag 30 beats the actual start plus 60.
-            Assert.Equal((1950, 2280), bounds);
-            Assert.Equal(new[] { 720, 1950, 2280, 1920 }, output.relDrivingDates.rawArrayUnsafe);
-            Assert.Equal(new[] { false, true, true, true }, output.relDrivingDateIsActive.rawArrayUnsafe);
-            Assert.True(output.actRetainedAncestorFlags.rawArrayUnsafe[3].HasRetainedStartPred);
+            // SS: the logical start 14:00 plus the remaining lag 30 beats the actual start 13:00 plus
+            // 60, and is before the data date, so only the finish side is retained.
+            Assert.Equal((870, 2280), bounds);
+            Assert.Equal(new[] { 720, 870, 2280, 1920 }, output.relDrivingDates.rawArrayUnsafe);
+            Assert.Equal(new[] { false, false, true, true }, output.relDrivingDateIsActive.rawArrayUnsafe);
+            Assert.False(output.actRetainedAncestorFlags.rawArrayUnsafe[3].HasRetainedStartPred);
             Assert.True(output.actRetainedAncestorFlags.rawArrayUnsafe[3].HasRetainedFinishPred);
-            Assert.Equal(1950, output.actLogicalEarlyStarts.rawArrayUnsafe[3]);
+            Assert.Equal(870, output.actLogicalEarlyStarts.rawArrayUnsafe[3]);
         }
 
         [Fact]
