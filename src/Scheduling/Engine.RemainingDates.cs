@@ -1,9 +1,5 @@
 using System;
-using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using Operators = Microsoft.FSharp.Core.Operators;
-using Calendars = Drarotro.Scheduling.Calendars;
-using TimeSpan = System.TimeSpan;
 
 namespace Drarotro.Scheduling;
 
@@ -43,16 +39,14 @@ public static partial class Engine {
             else
                 logicalStartBefore = calendar.ToRealTimeStart(partialLogicalStart);
             int logicalStartAfter = calendar.ToRealTimeFinish(partialLogicalStart + remDuration);
-            int x = Operators.Max(logicalStartAfter, logicalStartBefore);
-            return (logicalStartBefore, Operators.Max(x, partialLogicalFinish));
+            return (logicalStartBefore, Math.Max(Math.Max(logicalStartAfter, logicalStartBefore), partialLogicalFinish));
         }
         else {
             // Otherwise the start bound does not push later, so the start is the logical finish
             // moved back by remDuration.
-            int logicalStartBefore = logicalFinishBefore;
             return (
-                logicalStartBefore,
-                Operators.Max(logicalFinishBefore, partialLogicalFinish)
+                logicalFinishBefore,
+                Math.Max(logicalFinishBefore, partialLogicalFinish)
             );
         }
     }
