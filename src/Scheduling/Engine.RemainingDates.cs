@@ -11,25 +11,25 @@ public static partial class Engine {
     /// </summary>
     internal static (int, int) dg(int dataDate, ActivityInputs activity, int logicalStart, int logicalFinish,
         Calendars.ProcessedCalendar calendar, int remDuration, bool hasBackwardImpulse, Unit unitVar) {
-        int partialLogicalFinish = calendar.ToWorkingTime(logicalFinish);
-        int removedLogicalFinish = partialLogicalFinish - remDuration;
-        int logicalFinishBefore;
+        int workingFinish = calendar.ToWorkingTime(logicalFinish);
+        int latestWorkingStart = workingFinish - remDuration;
+        int latestStart;
         // If the working-time finish is below remDuration, the back-computed start would be
         // negative, so int.MinValue makes any start candidate win the comparison below.
-        if (removedLogicalFinish < 0)
-            logicalFinishBefore = int.MinValue;
+        if (latestWorkingStart < 0)
+            latestStart = int.MinValue;
         else if (hasBackwardImpulse)
-            logicalFinishBefore = calendar.ToRealTimeFinish(removedLogicalFinish);
+            latestStart = calendar.ToRealTimeFinish(latestWorkingStart);
         else if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 32) != 0)
-            logicalFinishBefore = calendar.ToRealTimeFinish(removedLogicalFinish);
+            latestStart = calendar.ToRealTimeFinish(latestWorkingStart);
         else
-            logicalFinishBefore = calendar.ToRealTimeStart(removedLogicalFinish);
-        partialLogicalFinish = calendar.ShiftToNextStartOrFinish(logicalFinish);
+            latestStart = calendar.ToRealTimeStart(latestWorkingStart);
+        int shiftedFinish = calendar.ShiftToNextStartOrFinish(logicalFinish);
         int removedLogicalStart = logicalStart >= dataDate ? logicalStart : dataDate;
         // Only when the start bound lies after the back-computed start does the activity run
         // forward from that bound. Example: start working time 100 and remDuration 40 give a
         // finish at 140 mapped to real time.
-        if (removedLogicalStart > logicalFinishBefore) {
+        if (removedLogicalStart > latestStart) {
             int partialLogicalStart = calendar.ToWorkingTime(removedLogicalStart);
             int logicalStartBefore;
             if (hasBackwardImpulse)
@@ -38,15 +38,15 @@ public static partial class Engine {
                 logicalStartBefore = calendar.ShiftToNextStartOrFinish(removedLogicalStart);
             else
                 logicalStartBefore = calendar.ToRealTimeStart(partialLogicalStart);
-            int logicalStartAfter = calendar.ToRealTimeFinish(partialLogicalStart + remDuration);
-            return (logicalStartBefore, Math.Max(Math.Max(logicalStartAfter, logicalStartBefore), partialLogicalFinish));
+            int earliestFinish = calendar.ToRealTimeFinish(partialLogicalStart + remDuration);
+            return (logicalStartBefore, Math.Max(Math.Max(earliestFinish, logicalStartBefore), shiftedFinish));
         }
         else {
             // Otherwise the start bound does not push later, so the start is the logical finish
             // moved back by remDuration.
             return (
-                logicalFinishBefore,
-                Math.Max(logicalFinishBefore, partialLogicalFinish)
+                latestStart,
+                Math.Max(latestStart, shiftedFinish)
             );
         }
     }
