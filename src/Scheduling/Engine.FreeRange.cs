@@ -14,10 +14,10 @@ namespace Drarotro.Scheduling
             int inputLogicalFinish,
             Unit unitVar)
         {
-            var logicalFree = calendar.ToWorkingTime(inputLogicalFinish);
+            var workingFinish = calendar.ToWorkingTime(inputLogicalFinish);
             // Latest working-time start that still meets the planned finish, e.g. finish 480 with
             // 120 remaining gives 360.
-            var logicalStart = logicalFree - remDuration;
+            var logicalStart = workingFinish - remDuration;
             int mapping()
             {
                 if (!(logicalStart < 0))
@@ -45,12 +45,12 @@ namespace Drarotro.Scheduling
                     return (int.MinValue);
                 }
             }
-            var realFree = mapping();
-            var logicalRealStart2 = calendar.ShiftToNextStartOrFinish(inputLogicalFinish);
+            var latestStart = mapping();
+            var shiftedFinish = calendar.ShiftToNextStartOrFinish(inputLogicalFinish);
             var logicalStart2 = Math.Max(dataDate, inputLogicalStart);
             // The latest start lies before the data date or planned start, so the range is rebuilt
             // from that later point.
-            if (logicalStart2 > realFree)
+            if (logicalStart2 > latestStart)
             {
                 var logicalStart2WT = calendar.ToWorkingTime(logicalStart2);
                 int mapping0()
@@ -61,8 +61,8 @@ namespace Drarotro.Scheduling
                     }
                     else
                     {
-                        // Flag bit 32 shifts the real-time point itself rather than mapping its
-                        // working time.
+                        // Flag bit 5 (stableOnFinishMinutes) shifts the real-time point itself rather
+                        // than mapping its working time.
                         if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 32) != 0)
                         {
                             return (calendar.ShiftToNextStartOrFinish(logicalStart2));
@@ -76,18 +76,14 @@ namespace Drarotro.Scheduling
                 var realStart2 = mapping0();
                 var realFinish2 = calendar.ToRealTimeFinish(logicalStart2WT + remDuration);
                 var _realUpperLimit2 = Math.Max(realStart2, realFinish2);
-                // First tuple element is the start.
-                var realFinish = realStart2;
                 // The upper limit never falls below the next start-or-finish after the planned
                 // finish.
-                var RealUpperLimit = Math.Max(_realUpperLimit2, logicalRealStart2);
-                return new System.ValueTuple<int, int>(realFinish, RealUpperLimit);
+                var realUpperLimit = Math.Max(_realUpperLimit2, shiftedFinish);
+                return (realStart2, realUpperLimit);
             }
             else
             {
-                var localRealStart = realFree;
-                var localRealFinish = Math.Max(realFree, logicalRealStart2);
-                return new System.ValueTuple<int, int>(localRealStart, localRealFinish);
+                return (latestStart, Math.Max(latestStart, shiftedFinish));
             }
         }
     }
