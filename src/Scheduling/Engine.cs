@@ -8,7 +8,7 @@ namespace Drarotro.Scheduling
             Engine.Impulse impulse, TypedIndexArray<Engine.ActShiftingStatus> actImpulse,
             ScheduleInputs<a> schedule, ActivityInputs activity, ForwardPassOutput output)
         {
-            int earliestLogicalFinish = int.MinValue;
+            int maxLogicalStart = int.MinValue;
             int maxLogicalFinish = int.MinValue;
 
             int inputDataDate = output.inputDataDate;
@@ -156,12 +156,12 @@ namespace Drarotro.Scheduling
                     relDrivingDates.rawArrayUnsafe[relIndex] = l;
                     relDrivingDateIsActive.rawArrayUnsafe[relIndex] = evh;
 
-                    // FS and SS results bound the start side (earliestLogicalFinish). FF and SF
+                    // FS and SS results bound the start side (maxLogicalStart). FF and SF
                     // results bound the finish side (maxLogicalFinish). Both start at
                     // int.MinValue, so an activity with no usable links keeps int.MinValue.
                     if (relType == RelationshipType.FinishToStart || relType == RelationshipType.StartToStart)
                     {
-                        earliestLogicalFinish = earliestLogicalFinish < l ? l : earliestLogicalFinish;
+                        maxLogicalStart = maxLogicalStart < l ? l : maxLogicalStart;
                     }
                     else
                     {
@@ -182,7 +182,7 @@ namespace Drarotro.Scheduling
             {
                 var extEarlyStart = schedule.activityExternalEarlyStarts[activity.id];
                 int l = extEarlyStart.Date;
-                earliestLogicalFinish = earliestLogicalFinish < l ? l : earliestLogicalFinish;
+                maxLogicalStart = maxLogicalStart < l ? l : maxLogicalStart;
             }
 
             // Bit 0 (hasSuspension) makes the resume date a start bound as well.
@@ -190,7 +190,7 @@ namespace Drarotro.Scheduling
             {
                 var (_, resumeDate) = schedule.activitySuspendResumeDates[activity.id];
                 int l = resumeDate;
-                earliestLogicalFinish = earliestLogicalFinish < l ? l : earliestLogicalFinish;
+                maxLogicalStart = maxLogicalStart < l ? l : maxLogicalStart;
             }
 
             // Progress override records no retained ancestors, so the flags are reset even if a
@@ -205,15 +205,15 @@ namespace Drarotro.Scheduling
             switch ((ActivityType)(activity.predsOffset_activityType & 0b111))
             {
                 case ActivityType.LOE:
-                    l1 = earliestLogicalFinish < maxLogicalFinish ? maxLogicalFinish : earliestLogicalFinish;
+                    l1 = maxLogicalStart < maxLogicalFinish ? maxLogicalFinish : maxLogicalStart;
                     l2 = int.MinValue;
                     break;
                 case ActivityType.Milestone:
                     l1 = int.MinValue;
-                    l2 = earliestLogicalFinish < maxLogicalFinish ? maxLogicalFinish : earliestLogicalFinish;
+                    l2 = maxLogicalStart < maxLogicalFinish ? maxLogicalFinish : maxLogicalStart;
                     break;
                 default:
-                    l1 = earliestLogicalFinish;
+                    l1 = maxLogicalStart;
                     l2 = maxLogicalFinish;
                     break;
             }
@@ -228,7 +228,7 @@ namespace Drarotro.Scheduling
             Engine.Impulse impulse, TypedIndexArray<Engine.ActShiftingStatus> actImpulse,
             ScheduleInputs<a> schedule, ActivityInputs activity, ForwardPassOutput output)
         {
-            int earliestLogicalFinish = int.MinValue;
+            int maxLogicalStart = int.MinValue;
             int maxLogicalFinish = int.MinValue;
 
             // When this setting is on, SS links from a started predecessor use its actual start,
@@ -253,7 +253,7 @@ namespace Drarotro.Scheduling
 
             // actLogicalEarlyStarts is aliased here; predecessors are expected to have been
             // written earlier in the pass, because the values are read by relId.
-            var predRelLogicalDueLaterStarts = output.actLogicalEarlyStarts;
+            var actLogicalEarlyStarts = output.actLogicalEarlyStarts;
 
             int predIndex = activity.predsOffset_activityType >> 3;
             bool hasNext = predIndex >= 0;
@@ -406,23 +406,23 @@ namespace Drarotro.Scheduling
                                 // int.MinValue means it has no start bound, and the lagged value
                                 // then stays int.MinValue so only the actual start plus lag
                                 // counts.
-                                int lateFinish = predRelLogicalDueLaterStarts.rawArrayUnsafe[relId];
+                                int predLogicalStart = actLogicalEarlyStarts.rawArrayUnsafe[relId];
                                 int startTmp =
                                     (act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 0b00_0000_1000) != 0
                                         ? schedule.periodStartDataDate
                                         : act.actualStart;
                                 int early = applyLag(startTmp, schedule.lags.rawArrayUnsafe[relIndex], cal);
-                                int l = lateFinish == int.MinValue
+                                int l = predLogicalStart == int.MinValue
                                     ? int.MinValue
                                     : impulse switch
                                     {
                                         Engine.Impulse.Minimal when (actImpulse.rawArrayUnsafe[relId].dn & 0b001) != 0
-                                            && cal.ToRealTimeFinish(cal.ToWorkingTime(lateFinish) + 1) - 1 == lateFinish =>
-                                            applyLagWithFinishEndpoint(lateFinish, lag, cal),
+                                            && cal.ToRealTimeFinish(cal.ToWorkingTime(predLogicalStart) + 1) - 1 == predLogicalStart =>
+                                            applyLagWithFinishEndpoint(predLogicalStart, lag, cal),
                                         Engine.Impulse.Limit when (actImpulse.rawArrayUnsafe[relId].dn & 0b001) != 0
-                                            && cal.ToRealTimeFinish(cal.ToWorkingTime(lateFinish) + 1) - 1 == lateFinish =>
-                                            applyLagWithStartEndpoint(lateFinish, lag, cal),
-                                        _ => applyLag(lateFinish, lag, cal)
+                                            && cal.ToRealTimeFinish(cal.ToWorkingTime(predLogicalStart) + 1) - 1 == predLogicalStart =>
+                                            applyLagWithStartEndpoint(predLogicalStart, lag, cal),
+                                        _ => applyLag(predLogicalStart, lag, cal)
                                     };
 
                                 // The result is the later of actual start plus the full lag and
@@ -480,11 +480,11 @@ namespace Drarotro.Scheduling
                                 (act.hasSuspension_hasExternalEarlyStart_isConstrained_wasStartedInFuture_wasFinishedInFuture_stableOnFinishMinutes & 0b00_0000_1000) != 0
                                     ? schedule.periodStartDataDate
                                     : act.actualStart;
-                            int lateFinish = predRelLogicalDueLaterStarts.rawArrayUnsafe[relId];
+                            int predLogicalStart = actLogicalEarlyStarts.rawArrayUnsafe[relId];
                             // Without a lag, an in-progress predecessor drives from the later of
                             // its actual start and its logical start. The link is active only if
                             // the predecessor carries a start-side retained ancestor.
-                            rlsDate = startTmp < lateFinish ? lateFinish : startTmp;
+                            rlsDate = startTmp < predLogicalStart ? predLogicalStart : startTmp;
                             evh = actRetainedAncestorFlags.rawArrayUnsafe[relId].HasRetainedStartPred;
                         }
                         else
@@ -500,7 +500,7 @@ namespace Drarotro.Scheduling
 
                     if (relType == RelationshipType.FinishToStart || relType == RelationshipType.StartToStart)
                     {
-                        earliestLogicalFinish = earliestLogicalFinish < rlsDate ? rlsDate : earliestLogicalFinish;
+                        maxLogicalStart = maxLogicalStart < rlsDate ? rlsDate : maxLogicalStart;
 
                         ef = ef ? true : evh;
                     }
@@ -521,7 +521,7 @@ namespace Drarotro.Scheduling
             {
                 var extEarlyStart = schedule.activityExternalEarlyStarts[activity.id];
                 int wkngDate = extEarlyStart.Date;
-                earliestLogicalFinish = earliestLogicalFinish < wkngDate ? wkngDate : earliestLogicalFinish;
+                maxLogicalStart = maxLogicalStart < wkngDate ? wkngDate : maxLogicalStart;
 
                 // External and resume dates mark the start side as retained only when they fall
                 // after the data date.
@@ -532,7 +532,7 @@ namespace Drarotro.Scheduling
             {
                 var (_, resumeDate) = schedule.activitySuspendResumeDates[activity.id];
                 int wkngDate = resumeDate;
-                earliestLogicalFinish = earliestLogicalFinish < wkngDate ? wkngDate : earliestLogicalFinish;
+                maxLogicalStart = maxLogicalStart < wkngDate ? wkngDate : maxLogicalStart;
 
                 ef = ef || (wkngDate > inputDataDate);
             }
@@ -547,22 +547,22 @@ namespace Drarotro.Scheduling
             switch ((ActivityType)(activity.predsOffset_activityType & 0b111))
             {
                 case ActivityType.LOE:
-                    l1 = earliestLogicalFinish < maxLogicalFinish ? maxLogicalFinish : earliestLogicalFinish;
+                    l1 = maxLogicalStart < maxLogicalFinish ? maxLogicalFinish : maxLogicalStart;
                     l2 = int.MinValue;
                     break;
                 case ActivityType.Milestone:
                     l1 = int.MinValue;
-                    l2 = earliestLogicalFinish < maxLogicalFinish ? maxLogicalFinish : earliestLogicalFinish;
+                    l2 = maxLogicalStart < maxLogicalFinish ? maxLogicalFinish : maxLogicalStart;
                     break;
                 default:
-                    l1 = earliestLogicalFinish;
+                    l1 = maxLogicalStart;
                     l2 = maxLogicalFinish;
                     break;
             }
 
             // This value is written last so that successors processed later read this activity's
             // final start bound.
-            predRelLogicalDueLaterStarts.rawArrayUnsafe[activity.id] = l1;
+            actLogicalEarlyStarts.rawArrayUnsafe[activity.id] = l1;
             return (l1, l2);
         }
     }
