@@ -502,13 +502,13 @@ namespace Drarotro.Scheduling
                     {
                         maxLogicalStart = maxLogicalStart < rlsDate ? rlsDate : maxLogicalStart;
 
-                        ef = ef ? true : evh;
+                        ef = ef || evh;
                     }
                     else
                     {
                         maxLogicalFinish = maxLogicalFinish < rlsDate ? rlsDate : maxLogicalFinish;
 
-                        ls = ls ? true : evh;
+                        ls = ls || evh;
                     }
                 }
 
