@@ -22,8 +22,8 @@ namespace Drarotro.Xer
       // Two bytes: 13 is carriage return, 10 is line feed.
       XerOutput.CrLf = new byte[]
       {
-        (byte) 13,
-        (byte) 10
+        13,
+        10
       };
     }
   }
